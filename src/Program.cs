@@ -60,7 +60,7 @@ namespace PriraVik.Toolbox.PELVAVIO.ExpressManager.Export
             WriteHeader();
 
             // Default login, used until a database override replaces it.
-            var connectionString = "Server=.\\EXPRESSMANAGER;Database=PELVAVIO_AB;Trusted_Connection=False;Network Library=DBMSSOCN; User ID = iSolAdmin; Password = YOUR_PASSWORD;";
+            var connectionString = "Server=tcp:.\\EXPRESSMANAGER;Database=PELVAVIO_AB;Trusted_Connection=False; User ID = iSolAdmin; Password = YOUR_PASSWORD;";
 
             exportItems = ExportMenu.GetExportItems();
 
@@ -69,6 +69,7 @@ namespace PriraVik.Toolbox.PELVAVIO.ExpressManager.Export
             while(exportItems.Length > 0)
             {
                 string connectionErrorMessage = "";
+                successful = true;
 
                 if (exportItems.Where(e => e.ExportType == ExportItem.ExportTypeEnum.DatabaseOverride).Any() == true)
                 {
@@ -107,7 +108,7 @@ namespace PriraVik.Toolbox.PELVAVIO.ExpressManager.Export
 
                     if (!databaseOverrideCanceled)
                     {
-                        connectionString = string.Format("Server={0};Database=PELVAVIO_AB;Trusted_Connection=False;Network Library=DBMSSOCN; User ID = {1}; Password = {2};", Program.OverrideServer, Program.OverrideUserID, Program.OverridePassword);
+                        connectionString = string.Format("Server=tcp:{0};Database=PELVAVIO_AB;Trusted_Connection=False; User ID = {1}; Password = {2};", Program.OverrideServer, Program.OverrideUserID, Program.OverridePassword);
                         Program.DatabaseOverrideEnabled = true;
                     }
 
@@ -118,8 +119,6 @@ namespace PriraVik.Toolbox.PELVAVIO.ExpressManager.Export
                 {
                     UIMessages.WriteErrorMessage(string.Format("Unable to connect to database: {0}", connectionErrorMessage));
 
-                    // The flag is never reset, so one failure marks every later batch "Failed"
-                    // until the program exits.
                     successful = false;
                     Program._exitCode = (int)ExitCodes.UnableToConnectFlag;
                 }
