@@ -129,9 +129,7 @@ namespace PriraVik.Toolbox.PELVAVIO.ExpressManager.Export
                 // the registry data to the console.
                 if(exportType == ExportItem.ExportTypeEnum.AddressBook)
                 {
-                    var entity = PELVAVIOVersionInfo.Entity;
-
-                    accountTypeValue = entity.ToString();
+                    accountTypeValue = PELVAVIOVersionInfo.Entity.ToString();
                 }
 
                 var dataAdapter = new SqlDataAdapter(query, connection);
@@ -160,7 +158,7 @@ namespace PriraVik.Toolbox.PELVAVIO.ExpressManager.Export
                 if (recordsReturned > 0)
                 {
                     var rowList = new List<string>();
-                    var headerStringList = new List<string>();
+                    var rowStringList = new List<string>();
 
                     foreach (DataRow row in sqlDataSet.Tables[0].Rows)
                     {
@@ -195,10 +193,10 @@ namespace PriraVik.Toolbox.PELVAVIO.ExpressManager.Export
                             rowList.Add(accountTypeValue);
                         }
 
-                        headerStringList.Add(string.Join(delimiter, rowList));
+                        rowStringList.Add(string.Join(delimiter, rowList));
                     }
 
-                    rows = headerStringList.ToArray();
+                    rows = rowStringList.ToArray();
                 }
 
                 return true;
