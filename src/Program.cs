@@ -98,12 +98,12 @@ namespace PriraVik.Toolbox.PELVAVIO.ExpressManager.Export
                     // string stays in use.
                     if (!databaseOverrideCanceled)
                     {
-                        Program.OverrideUserID = GetConnectionInput(string.Format("Enter UserID:"));
+                        Program.OverrideUserID = GetConnectionInput("Enter UserID:");
                     }
 
                     if (!databaseOverrideCanceled)
                     {
-                        Program.OverridePassword = GetConnectionInput(string.Format("Enter Password:"));
+                        Program.OverridePassword = GetConnectionInput("Enter Password:");
                     }
 
                     if (!databaseOverrideCanceled)
